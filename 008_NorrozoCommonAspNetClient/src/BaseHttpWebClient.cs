@@ -65,6 +65,7 @@ namespace Norrozo.Common.AspNet.Client
             // This callback is process-wide on ServicePointManager, so the last client initialized
             // receives validations for every connection that uses it.
             ServicePointManager.ServerCertificateValidationCallback = ServerCertificateValidation;
+            httpClientHandler.ServerCertificateCustomValidationCallback = ServerCertificateValidation;
             HttpClient httpClient = new HttpClient(httpClientHandler)
             {
                 MaxResponseContentBufferSize = int.MaxValue,
@@ -142,7 +143,7 @@ namespace Norrozo.Common.AspNet.Client
             where _Response_ : BaseResponse, new()
         {
             _Response_ response = new _Response_();
-            string content = await responseMessage.Content.ReadAsStringAsync();
+            string content = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
 
             if (responseMessage.IsSuccessStatusCode)
             {
