@@ -1,10 +1,11 @@
 namespace Norrozo.Norvevia.Common
 {
     /// <summary>
-    /// No zero member, so a default-initialized value matches neither role.
+    /// Undefined (zero) is a default-initialized value and means no role.
     /// </summary>
     public enum ServerRedundancyRole
     {
+        Undefined = 0,
         Primary = 1,
         Backup = 2
     }

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Norrozo.Norvevia.Messenger
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Xamarin.Forms.Application
     {
         public App()
@@ -62,7 +61,7 @@ namespace Norrozo.Norvevia.Messenger
                 }
                 else
                 {
-                    Helper.MessengerHelper.ShowMessage(Resources.Resource.MessageSettingsRequired, false);
+                    Helper.MessengerHelper.ShowMessage(Messenger.Resources.Resource.MessageSettingsRequired, false);
 
                     if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
                     {

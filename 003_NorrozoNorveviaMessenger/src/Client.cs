@@ -298,7 +298,7 @@ namespace Norrozo.Norvevia.Messenger
 				{
 					var registerResult = MessengerClient.Register(new SetupCodeModel
 					{
-						MessengerClientType = Device.RuntimePlatform == Device.iOS ? MessengerClientType.IosNative : MessengerClientType.Android,
+						MessengerClientType = Device.RuntimePlatform == Device.iOS ? MessengerClientType.iOS : MessengerClientType.Android,
 						SetupCode = PreferencesHelper.SetupCode
 					});
 

@@ -1,10 +1,12 @@
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Norrozo.Norvevia.Messenger.Droid.ClientInfoDroid))]
+
 namespace Norrozo.Norvevia.Messenger.Droid
 {
     class ClientInfoDroid : IClientInfo
     {
-        public Common.MessengerClientType ClientType => Common.MessengerClientType.Android;
+        public Norrozo.Norvevia.Common.MessengerClientType ClientType => Norrozo.Norvevia.Common.MessengerClientType.Android;
 
         /// <summary>
         /// Each read builds a new connection object. The file sits in the app's Personal folder, so

@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Norrozo.Norvevia.Messenger.Droid.LocalizeDroid))]
+
 namespace Norrozo.Norvevia.Messenger.Droid
 {
     class LocalizeDroid : ILocalize

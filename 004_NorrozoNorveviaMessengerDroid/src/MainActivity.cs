@@ -7,12 +7,9 @@ using Xamarin.Essentials;
 using Norrozo.Norvevia.Common;
 using Norrozo.Norvevia.Common.Helper;
 using Plugin.LocalNotification;
-using Plugin.LocalNotification.Platform.Droid;
 using Xamarin.Forms;
-using Android.Media;
 using Android.Support.V4.App;
 using Android.Content;
-using Android.Support.V4.Content;
 
 namespace Norrozo.Norvevia.Messenger.Droid
 {
@@ -45,28 +42,28 @@ namespace Norrozo.Norvevia.Messenger.Droid
 
             PushNotificationType pushNotificationType = new PushNotificationType();
             pushNotificationType.ToString();
-            // Four channels are created, one per urgency type. Their ids must match what
+            // Four channels are created, one per notification type. Their ids must match what
             // MainApplication passes as ChannelId.
             NotificationCenter.CreateNotificationChannel(new NotificationChannelRequest
             {
-                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Critical),
+                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Occurred),
                 Name = Resources.GetString(Resource.String.action_settings_channel),
                 
             });
             NotificationCenter.CreateNotificationChannel(new NotificationChannelRequest
             {
-                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Netalert),
+                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Gone),
                 Name = Resources.GetString(Resource.String.action_settings_channel_netalert)
             });
             
             NotificationCenter.CreateNotificationChannel(new NotificationChannelRequest
             {
-                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Informative),
+                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Acknowledged),
                 Name = Resources.GetString(Resource.String.action_settings_channel_informative)
             });
             NotificationCenter.CreateNotificationChannel(new NotificationChannelRequest
             {
-                Id = PushNotificationTypeHelper.ToString(PushNotificationType.Placeholder),
+                Id = PushNotificationTypeHelper.ToString(PushNotificationType.InProgress),
                 Name = Resources.GetString(Resource.String.action_settings_channel_placeholder)
             });
             app = new App();

@@ -7,9 +7,9 @@ namespace Norrozo.Norvevia.Messenger.EventArguments
     /// </summary>
     public class ConnectedStateChangedEventArgs : EventArgs
     {
-        public ConnectionState ConnectionState { get; private set; }
+        public Client.ConnectionState ConnectionState { get; private set; }
         
-        public ConnectedStateChangedEventArgs(ConnectionState connectionState)
+        public ConnectedStateChangedEventArgs(Client.ConnectionState connectionState)
         {
             ConnectionState = connectionState;
         }

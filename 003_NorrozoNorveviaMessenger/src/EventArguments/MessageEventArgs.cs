@@ -1,6 +1,6 @@
 using System;
 
-using Norrozo.Norvevia.Common.Constants;
+using static Norrozo.Norvevia.Common.Constants;
 
 using Plugin.LocalNotification;
 using Xamarin.Essentials;

@@ -2,7 +2,7 @@ using Plugin.LocalNotification;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using Norrozo.Norvevia.Common.Constants;
+using static Norrozo.Norvevia.Common.Constants;
 
 namespace Norrozo.Norvevia.Messenger.Helper
 {

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Norrozo.Norvevia.Common;
 using Norrozo.Norvevia.Common.Helper;
 using Norrozo.Norvevia.Messenger.Common.Command;
-using Norrozo.Norvevia.Messenger.Common.Clients;
 using Norrozo.Norvevia.Messenger.Helper;
 using Norrozo.Norvevia.Messenger.Resources;
 using Xamarin.Forms;
@@ -353,7 +352,7 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
         /// The role used for pruning comes from the server information first, then from the first
         /// notification's source, then from the caller's default.
         /// </summary>
-        private void ClientNotificationsChanged(Common.Clients.Client client, ServerRedundancyRole defaultServerRedundancyRole)
+        private void ClientNotificationsChanged(Client client, ServerRedundancyRole defaultServerRedundancyRole)
         {
             var notificationModels = client.NotificationModels;
             

@@ -6,7 +6,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Norrozo.Norvevia.Messenger.ViewModel;
 using Norrozo.Norvevia.WebApi.Messenger;
-using Norrozo.Norvevia.Client.Common.ViewModel;
 using Newtonsoft.Json;
 
 namespace Norrozo.Norvevia.Messenger.Views

@@ -1,0 +1,6 @@
+namespace Norrozo.Norvevia.Messenger
+{
+    public enum NotificationsOrder
+    {
+    }
+}
