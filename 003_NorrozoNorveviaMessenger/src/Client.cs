@@ -347,6 +347,15 @@ namespace Norrozo.Norvevia.Messenger
 				MessengerHelper.ShowMessage($"Login completed in {sw.ElapsedMilliseconds} ms.", true);
 				reconnect = false;
 
+				// Live changes come over the hub; a hub that can't connect leaves the login standing.
+				try
+				{
+					MessengerClient.Connect2SignalRHub();
+				}
+				catch (Exception)
+				{
+				}
+
 				// The UI language is sent only right after a fresh registration.
 				if (processedSetupCode)
 				{
@@ -501,7 +510,7 @@ namespace Norrozo.Norvevia.Messenger
 
 		private void MessengerClient_NotificationChanged(object sender)
 		{
-			NotificationsChanged?.Invoke(sender, new EventArgs());
+			RefreshNotificationsAsync();
 		}
 
 		private void RefreshNotificationsTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)

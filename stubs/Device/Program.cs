@@ -266,7 +266,7 @@ namespace Norrozo.Stubs.Device
                         return;
                     }
                 }
-                if (Invoke(() => activity == null ? new List<string>() : Screen(out _, out _, out _, out _)).Any(x => x.Contains(argument)))
+                if (Invoke(() => Screen(out _, out _, out _, out _)).Any(x => x.Contains(argument)))
                 {
                     return;
                 }
@@ -350,6 +350,11 @@ namespace Norrozo.Stubs.Device
             entries = new List<Entry>();
             buttons = new List<Button>();
             rows = new List<(ListView, int)>();
+            if (activity == null)
+            {
+                toolbar = new List<ToolbarItem>();
+                return new List<string> { "== Home" };
+            }
             var page = activity.CurrentPage;
             page.IsPlatformEnabled = true;
             lines.Add("== " + page.Title);

@@ -76,6 +76,21 @@ namespace Messenger.Tests
             throw new Exception("no screen; the device wrote:\n" + Output);
         }
 
+        /// <summary>Reads the screen until it meets the condition.</summary>
+        public List<string> Until(Func<List<string>, bool> condition, int seconds = 60)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                var screen = Screen();
+                if (condition(screen))
+                    return screen;
+                if (DateTime.UtcNow > until)
+                    throw new Exception("the screen never met the condition:\n" + string.Join("\n", screen) + "\nthe device wrote:\n" + Output);
+                Thread.Sleep(200);
+            }
+        }
+
         public void Quit()
         {
             Send("quit");
