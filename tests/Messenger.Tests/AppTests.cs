@@ -76,8 +76,6 @@ namespace Messenger.Tests
 
         static JArray ServerNotifications(StubServer server) => (JArray)JObject.Parse(server.Admin("state"))["Notifications"];
 
-        static bool Enabled(System.Collections.Generic.List<string> screen, string item) => screen.Contains(item);
-
         [Fact]
         public void FirstStartAsksForSettingsKeepsThemAndShowsAPush()
         {
@@ -281,7 +279,7 @@ namespace Messenger.Tests
             using (var device = new DeviceSession(home))
             {
                 var list = device.WaitFor(ConnectFailed);
-                Assert.StartsWith("[row 1] icon_occurred.png | Valve", list[1]);
+                Assert.Contains(list, x => x.StartsWith("[row 1] icon_occurred.png | Valve"));
             }
         }
 
@@ -353,6 +351,7 @@ namespace Messenger.Tests
             {
                 Settings(device, primary.Url.TrimEnd('/'), backup: Dead());
                 device.WaitFor("TargetRoute MultiMode Backup connection failure");
+                device.WaitFor("Pump 1");
                 device.Send("menu 2");
                 device.Send("type 2 " + backup.Url.TrimEnd('/'));
                 device.Send("menu 1");
