@@ -219,8 +219,6 @@ namespace Android.App
 
         public int ThemeResId { get; private set; }
 
-        public bool IsFinishing { get; private set; }
-
         public void SetTheme(int resId) => ThemeResId = resId;
 
         public void PerformCreate(Bundle savedInstanceState)
@@ -244,7 +242,6 @@ namespace Android.App
 
         public void PerformDestroy()
         {
-            IsFinishing = true;
             OnStop();
             OnDestroy();
             LifecycleChanged?.Invoke(this, false);

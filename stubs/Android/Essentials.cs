@@ -103,11 +103,9 @@ namespace Xamarin.Essentials
 
     public static class Platform
     {
-        public static Android.App.Activity CurrentActivity { get; private set; }
-
+        /// <summary>Nothing on the device needs the activity that Essentials would keep.</summary>
         public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
         {
-            CurrentActivity = activity;
         }
 
         /// <summary>No permission is ever asked on the device, so none waits for its result.</summary>

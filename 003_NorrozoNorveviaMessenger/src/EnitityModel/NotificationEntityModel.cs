@@ -174,9 +174,9 @@ namespace Norrozo.Norvevia.Messenger.EnitityModel
 
         public void RefreshCanExecute()
         {
-            ((AsyncCommand)SetInProgressCommand)?.ChangeCanExecute();
-            ((AsyncCommand)SetAcknowledgeCommand)?.ChangeCanExecute();
-            ((AsyncCommand)DeleteCommand)?.ChangeCanExecute();
+            ((AsyncCommand)SetInProgressCommand).ChangeCanExecute();
+            ((AsyncCommand)SetAcknowledgeCommand).ChangeCanExecute();
+            ((AsyncCommand)DeleteCommand).ChangeCanExecute();
         }
 
         private async Task SetInProgress()
