@@ -126,15 +126,10 @@ namespace Android.Views
         ActionBar = 8
     }
 
+    /// <summary>The device draws no window, so a requested feature changes nothing.</summary>
     public class Window
     {
-        public List<WindowFeatures> Features { get; } = new List<WindowFeatures>();
-
-        public bool RequestFeature(WindowFeatures featureId)
-        {
-            Features.Add(featureId);
-            return true;
-        }
+        public bool RequestFeature(WindowFeatures featureId) => true;
     }
 }
 
@@ -217,9 +212,10 @@ namespace Android.App
 
         public Views.Window Window { get; } = new Views.Window();
 
-        public int ThemeResId { get; private set; }
-
-        public void SetTheme(int resId) => ThemeResId = resId;
+        /// <summary>The device draws nothing, so a theme changes nothing.</summary>
+        public void SetTheme(int resId)
+        {
+        }
 
         public void PerformCreate(Bundle savedInstanceState)
         {

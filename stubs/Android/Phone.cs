@@ -31,8 +31,6 @@ namespace Android.Stubs
         public static SortedDictionary<int, Plugin.LocalNotification.NotificationRequest> Shade { get; } =
             new SortedDictionary<int, Plugin.LocalNotification.NotificationRequest>();
 
-        public static Dictionary<string, string> Channels { get; } = new Dictionary<string, string>();
-
         public static void ShowAlert(AlertArguments alert)
         {
             OpenAlert = alert;

@@ -53,9 +53,9 @@ namespace Plugin.LocalNotification
 
         public static NotificationService Current { get; } = new NotificationService();
 
+        /// <summary>The device keeps no channel settings; the shade shows each notification's channel id.</summary>
         public static void CreateNotificationChannel(NotificationChannelRequest request)
         {
-            Phone.Channels[request.Id] = request.Name;
         }
 
         public static void NotifyNotificationTapped(Intent intent)
@@ -117,8 +117,6 @@ namespace Plugin.FirebasePushNotification
 
         public event FirebasePushNotificationTokenEventHandler OnTokenRefresh;
 
-        public string Token { get; private set; }
-
         internal IPushNotificationHandler Handler { get; set; }
 
         /// <summary>A data message arrives from the push service.</summary>
@@ -131,7 +129,6 @@ namespace Plugin.FirebasePushNotification
         /// <summary>The push service hands out a new token.</summary>
         public void RefreshToken(string token)
         {
-            Token = token;
             OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
         }
     }

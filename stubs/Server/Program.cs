@@ -2,7 +2,7 @@
 // the real server: it serves the messenger API routes that MessengerClient calls, a small ASP.NET
 // SignalR 2 hub (negotiate, connect over server-sent events, start, abort) and admin routes for a
 // tester, with its state loaded from the JSON file given with --data and kept in memory.
-// Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080 --data stubs/Server/sample-data.json
+// Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080 --data $PWD/stubs/Server/sample-data.json
 using System;
 using System.Collections.Generic;
 using System.IO;
