@@ -19,8 +19,8 @@ using Norrozo.Common.AspNet.Security;
 namespace Norrozo.Common.AspNet.Client
 {
     /// <summary>
-    /// Base for typed JSON clients. Each call builds a fresh HttpClient under a per-instance lock,
-    /// and non-success statuses surface as exceptions.
+    /// Base for typed JSON clients. Each call builds a fresh HttpClient under a per-instance lock
+    /// and disposes it when the call ends, and non-success statuses surface as exceptions.
     /// </summary>
     public abstract class BaseHttpWebClient
     {
@@ -62,9 +62,7 @@ namespace Norrozo.Common.AspNet.Client
             // SimpleHttpResponseException.
             httpClientHandler.AllowAutoRedirect = false;
 
-            // This callback is process-wide on ServicePointManager, so the last client initialized
-            // receives validations for every connection that uses it.
-            ServicePointManager.ServerCertificateValidationCallback = ServerCertificateValidation;
+            // Set on this handler alone, so each client validates only its own connections.
             httpClientHandler.ServerCertificateCustomValidationCallback = ServerCertificateValidation;
             HttpClient httpClient = new HttpClient(httpClientHandler)
             {
@@ -136,8 +134,8 @@ namespace Norrozo.Common.AspNet.Client
         }
 
         /// <summary>
-        /// Turns a response into a typed result. Any failure while reading or converting a success
-        /// body is swallowed and returns a response whose Result is left at its default.
+        /// Turns a response into a typed result. A failure while reading or converting a success
+        /// body is thrown to the caller.
         /// </summary>
         private async Task<_Response_> HandleResponse<_Response_>(string uri, HttpResponseMessage responseMessage, [CallerMemberName] string method = "")
             where _Response_ : BaseResponse, new()
@@ -154,11 +152,9 @@ namespace Norrozo.Common.AspNet.Client
                     // string result must arrive as a quoted JSON string.
                     if (response.ResultType.IsPrimitive)
                     {
-                        content = await responseMessage.Content.ReadAsStringAsync();
-                        // Convert.ChangeType without a provider uses the current culture, so "1.5"
-                        // parses differently under cultures that use a comma as the decimal
-                        // separator.
-                        var primitive = Convert.ChangeType(content, response.ResultType);
+                        content = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+                        // The invariant culture reads "1.5" alike under every current culture.
+                        var primitive = Convert.ChangeType(content, response.ResultType, CultureInfo.InvariantCulture);
 
                         response.LoadObjectResult(primitive);
                         return response;
@@ -184,7 +180,7 @@ namespace Norrozo.Common.AspNet.Client
                 }
                 catch (Exception)
                 {
-                    return response;
+                    throw;
                 }
             }
 
@@ -225,7 +221,7 @@ namespace Norrozo.Common.AspNet.Client
             // during each call.
             lock (locker)
             {
-                HttpClient httpClient = InitializeHttpClient();
+                using HttpClient httpClient = InitializeHttpClient();
 
                 // Avoid double slashes
                 var uri = BuildUri(request.Uri);
@@ -287,7 +283,7 @@ namespace Norrozo.Common.AspNet.Client
         {
             lock (locker)
             {
-                HttpClient httpClient = InitializeHttpClient();
+                using HttpClient httpClient = InitializeHttpClient();
 
                 // Avoid double slashes
                 var uri = BuildUri(request.Uri);
@@ -344,7 +340,7 @@ namespace Norrozo.Common.AspNet.Client
         {
             lock (locker)
             {
-                HttpClient httpClient = InitializeHttpClient();
+                using HttpClient httpClient = InitializeHttpClient();
 
                 // Avoid double slashes
                 var uri = BuildUri(request.Uri);
@@ -397,7 +393,7 @@ namespace Norrozo.Common.AspNet.Client
         {
             lock (locker)
             {
-                HttpClient httpClient = InitializeHttpClient();
+                using HttpClient httpClient = InitializeHttpClient();
 
                 // Avoid double slashes
                 var uri = BuildUri(request.Uri);
@@ -450,7 +446,7 @@ namespace Norrozo.Common.AspNet.Client
             {
                 var uri = BuildUri(request.Uri);
 
-                HttpClient httpClient = InitializeHttpClient();
+                using HttpClient httpClient = InitializeHttpClient();
 
                 StringContent stringContent = new StringContent(request.GetRequestBody(), Encoding.UTF8, "application/json");
                 HttpResponseMessage responseMessage = null;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Norrozo.Common.AspNet.Client;
@@ -55,6 +58,7 @@ namespace Messenger.Tests
             Assert.Equal("de", (string)messenger["Language"]);
 
             Assert.True(client.Logout());
+            Assert.False(client.IsLoggedIn);
             var unauthorized = Assert.IsType<SimpleHttpResponseException>(Inner(() => client.GetNotifications()));
             Assert.Equal(HttpStatusCode.Unauthorized, unauthorized.StatusCode);
         }
@@ -167,11 +171,60 @@ namespace Messenger.Tests
             Assert.Equal(HttpStatusCode.NotFound, Assert.IsType<SimpleHttpResponseException>(notFound).StatusCode);
 
             Assert.IsType<NoResponseException>(Inner(() => new MessengerClient($"http://127.0.0.1:{StubServer.FreePort()}").GetVersion()));
+            Assert.IsType<JsonSerializationException>(Inner(() => new MessengerClient(server.Url + "admin/state").GetNotifications()).GetBaseException());
 
             var client = new MessengerClient(server.Url);
             var wrongKey = Inner(() => client.Login(new AuthorizationKeyModel { AuthorizationKey = "wrong" }));
             Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<SimpleHttpResponseException>(wrongKey).StatusCode);
             Assert.False(client.IsLoggedIn);
+        }
+
+        [Fact]
+        public void RequestsLeaveNoConnectionOpen()
+        {
+            using var server = new StubServer();
+            int Open() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(x => x.RemoteEndPoint.Port == server.Port && x.State == TcpState.Established);
+            var before = Open();
+            var client = new MessengerClient(server.Url);
+            for (var i = 0; i < 5; i++)
+            {
+                client.GetVersion();
+            }
+            Assert.Equal(before, Open());
+        }
+
+        class NumberClient : BaseHttpWebClient
+        {
+            public NumberClient(string address) : base(address) { }
+            protected override string GetClientIdentifier() => "Number";
+            public double Number() => Get<double>("number");
+        }
+
+        [Fact]
+        public void PrimitiveResultsReadAlikeInEveryCulture()
+        {
+            var url = $"http://127.0.0.1:{StubServer.FreePort()}/";
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("1.5"));
+                context.Response.Close();
+            });
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, new NumberClient(url).Number());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

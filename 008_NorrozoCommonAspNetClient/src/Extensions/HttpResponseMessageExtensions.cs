@@ -17,7 +17,7 @@ namespace Norrozo.Common.AspNet.Client.Extensions
             }
 
             // The body is read and then disposed before throwing, so the connection is released.
-            response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            response.Content?.ReadAsStringAsync().GetAwaiter().GetResult();
 
             if (response.Content != null)
             {
