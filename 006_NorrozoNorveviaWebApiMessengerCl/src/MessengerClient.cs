@@ -71,8 +71,11 @@ namespace Norrozo.Norvevia.WebApi.Messenger.Client
         public bool Logout()
         {
             const string uri = "Authentication/Logout";
-            // Sends the token held from the last login, so a login must have happened first.
-            return Post<TokenModel, bool>(uri, loginResultModel.Token);
+            // Sends the token held from the last login, so a login must have happened first. The
+            // stored result is then dropped, so IsLoggedIn turns false and no request carries the token.
+            var loggedOut = Post<TokenModel, bool>(uri, loginResultModel.Token);
+            loginResultModel = null;
+            return loggedOut;
         }
 
         #endregion Login
