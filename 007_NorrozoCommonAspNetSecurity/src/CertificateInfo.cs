@@ -40,11 +40,12 @@ namespace Norrozo.Common.AspNet.Security
 
             WasFound = true;
 
+            // Only a leading "CN=" is cut; an empty name or one that starts with another part stays whole.
             if (certificate.SubjectName.Name != null)
-                IssuedTo = certificate.SubjectName.Name.Remove(0, 3);
+                IssuedTo = certificate.SubjectName.Name.StartsWith("CN=") ? certificate.SubjectName.Name.Remove(0, 3) : certificate.SubjectName.Name;
 
             if (certificate.IssuerName.Name != null)
-                IssuedBy = certificate.IssuerName.Name.Remove(0, 3);
+                IssuedBy = certificate.IssuerName.Name.StartsWith("CN=") ? certificate.IssuerName.Name.Remove(0, 3) : certificate.IssuerName.Name;
 
             FriendlyName = certificate.FriendlyName;
             IntendedPurpose = GetExtendedKeyUsage(certificate);

@@ -98,6 +98,13 @@ namespace Messenger.Tests
             Assert.Equal(certificate.NotAfter.ToShortDateString(), info.ExpirationDate);
             Assert.Equal(new Oid("1.3.6.1.5.5.7.3.1").FriendlyName + "," + new Oid("1.3.6.1.5.5.7.3.2").FriendlyName, info.IntendedPurpose);
 
+            using var unnamed = new CertificateRequest(new X500DistinguishedName(""), key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), notAfter);
+            Assert.Equal(string.Empty, new CertificateInfo(unnamed).IssuedTo);
+            using var organization = new CertificateRequest("O=Alarm", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), notAfter);
+            Assert.Equal("O=Alarm", new CertificateInfo(organization).IssuedBy);
+
             var none = new CertificateInfo();
             Assert.False(none.WasFound);
             Assert.Equal(string.Empty, none.IssuedTo);
