@@ -103,7 +103,7 @@ namespace Norrozo.Norvevia.Messenger
 
 		public ServerRedundancyState ServerRedundancyState { get; private set; }
 
-		public ReadOnlyCollection<NotificationModel> NotificationModels => notificationModels.AsReadOnly();
+		public ReadOnlyCollection<NotificationModel> NotificationModels => notificationModels?.AsReadOnly();
 
 		public void Dispose()
 		{
@@ -307,7 +307,7 @@ namespace Norrozo.Norvevia.Messenger
 						PreferencesHelper.SetupCode = 0;
 						PreferencesHelper.AuthorizationKey = registerResult.AuthorizationKey;
 						PreferencesHelper.ServerStoredToken = null;
-						Core.Instance.GetViewModel<ViewModel.SettingsPageViewModel>().RefreshAfterRegister();
+						Device.BeginInvokeOnMainThread(Core.Instance.GetViewModel<ViewModel.SettingsPageViewModel>().RefreshAfterRegister);
 						processedSetupCode = true;
 					}
 					else
@@ -578,7 +578,9 @@ namespace Norrozo.Norvevia.Messenger
 
 		/// <summary>
 		/// The stop and start around the refresh restart the countdown from its current interval,
-		/// so the next regular poll is a full interval after this one.
+		/// so the next regular poll is a full interval after this one. Subscribers of
+		/// ServerRedundancyChanged hear of the change, and the notifications are looked at again
+		/// under the server's new role.
 		/// </summary>
 		private void MessengerClient_ServerRedundancyChanged(object sender)
 		{
@@ -586,6 +588,7 @@ namespace Norrozo.Norvevia.Messenger
 			serverInformationTimer.Stop();
 			RefreshServerInformations();
 			serverInformationTimer.Start();
+			ServerRedundancyChanged?.Invoke(this, new EventArgs());
 			NotificationsChanged?.Invoke(sender, new EventArgs());
 		}
 

@@ -219,7 +219,7 @@ namespace Messenger.Tests
             Assert.Equal("Operator One", (string)ServerNotifications(server)[0]["HasAcknowledgedReceiverName"]);
             device.Send("hold 1");
             device.Send("action 3");
-            device.Until(x => !x.Any(y => y.StartsWith("[row")));
+            device.Until(x => !x.Any(y => y.StartsWith("[row")) && x.Contains("[toolbar 1] Delete (disabled)"));
             Assert.Empty(ServerNotifications(server));
         }
 
@@ -273,6 +273,10 @@ namespace Messenger.Tests
                 Add(server, valve);
                 device.Send("push " + PushFile(home, valve, "Valve alarm", PushNotificationType.Occurred));
                 device.WaitFor("[notification 1] Valve alarm | Level low | 10_Occurred");
+                var note = Path.Combine(home, "note.json");
+                File.WriteAllText(note, JsonConvert.SerializeObject(new { notification = new LocalNotificationModel { Title = "Note", Body = "Only this" } }));
+                device.Send("push " + note);
+                device.WaitFor("[notification 2] Note | Only this");
                 device.Quit();
             }
 

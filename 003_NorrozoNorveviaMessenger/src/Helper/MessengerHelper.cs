@@ -26,8 +26,8 @@ namespace Norrozo.Norvevia.Messenger.Helper
 
         public static void ShowMessage(string message, bool showOnlyOnDebug = false)
         {
-            // When the flag is set the message is discarded entirely, whatever the build.
-            if (showOnlyOnDebug) return;
+            // A debug-only message is shown only while the Debug preference is on.
+            if (showOnlyOnDebug && !PreferencesHelper.Debug) return;
             // Toasts must be raised on the UI thread, and callers may be on background threads.
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -92,12 +92,17 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
         /// </summary>
         internal void DeleteNotification(NotificationEntityModel eventObjectModel)
         {
-            if (notificationIdsDictionary.ContainsKey(eventObjectModel.NotificationId))
+            lock (NotificationsLock)
             {
-                notificationIdsDictionary.Remove(eventObjectModel.NotificationId);
+                if (notificationIdsDictionary.ContainsKey(eventObjectModel.NotificationId))
+                {
+                    notificationIdsDictionary.Remove(eventObjectModel.NotificationId);
+                }
+                notificationsList.Remove(eventObjectModel);
+                ApplySortingAndFilter();
             }
-            notificationsList.Remove(eventObjectModel);
-            ApplySortingAndFilter();
+
+            RefreshCanExecute();
         }
 
         private NotificationEntityModel selectedNotification;
@@ -375,18 +380,25 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
 
         /// <summary>
         /// Rebuilds the bound collection from scratch, newest event first. Clearing it and adding
-        /// items one by one raises a change event for each item.
+        /// items one by one raises a change event for each item. The list is read under the lock,
+        /// and the bound collection is rebuilt on the UI thread, in the order the lists were read.
         /// </summary>
         private void ApplySortingAndFilter()
         {
-            var notifications = notificationsList
-                    .OrderByDescending(x => x.EventOccurredTimeUtc)
-                    .ToList();
-
-            Notifications.Clear();
-            foreach (var obj in notifications)
+            lock (NotificationsLock)
             {
-                Notifications.Add(obj);
+                var notifications = notificationsList
+                        .OrderByDescending(x => x.EventOccurredTimeUtc)
+                        .ToList();
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Notifications.Clear();
+                    foreach (var obj in notifications)
+                    {
+                        Notifications.Add(obj);
+                    }
+                });
             }
         }
 
@@ -533,8 +545,8 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
         public IAsyncCommand DeleteAllCommand { get; protected set; }
 
         /// <summary>
-        /// Deletion runs on a worker thread and changes the lists and the bound collection without
-        /// taking NotificationsLock.
+        /// Deletion runs on a worker thread. The ids are read and the lists changed under
+        /// NotificationsLock, and the bound collection is rebuilt on the UI thread.
         /// </summary>
         private async Task DeleteAll()
         {
@@ -548,35 +560,48 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
             {
                 try
                 {
-                    var results = Core.Instance.ActiveClient.MessengerClient.DeleteNotifications(notificationsList.Select(notification => notification.NotificationId).ToList());
-                    // When the server confirms every id, everything is cleared locally. Otherwise
-                    // only the confirmed ids are removed, the failures stay, and an error is
-                    // shown.
-                    if (results.Results.Count(x => !x.Result) == 0)
+                    List<Guid> notificationIds;
+                    lock (NotificationsLock)
                     {
-                        notificationsList.Clear();
-                        Notifications.Clear();
-                        notificationIdsDictionary.Clear();
-                        Core.Instance.NotificationModelDatabase.DeleteAllAsync();
+                        notificationIds = notificationsList.Select(notification => notification.NotificationId).ToList();
                     }
-                    else
+
+                    var results = Core.Instance.ActiveClient.MessengerClient.DeleteNotifications(notificationIds);
+                    lock (NotificationsLock)
                     {
-                        foreach (var item in results.Results)
+                        // When the server confirms every id and none came in since they were
+                        // sent, everything is cleared locally. Otherwise only the confirmed ids are
+                        // removed, the others stay, and an error is shown when any failed.
+                        if (results.Results.Count(x => !x.Result) == 0 && notificationsList.All(x => notificationIds.Contains(x.NotificationId)))
                         {
-                            if (item.Result)
+                            notificationsList.Clear();
+                            notificationIdsDictionary.Clear();
+                            Core.Instance.NotificationModelDatabase.DeleteAllAsync();
+                        }
+                        else
+                        {
+                            foreach (var item in results.Results)
                             {
-                                if (notificationIdsDictionary.ContainsKey(item.NotificationId))
+                                if (item.Result)
                                 {
-                                    var entry = notificationIdsDictionary[item.NotificationId];
-                                    notificationsList.Remove(entry);
-                                    Notifications.Remove(Notifications.FirstOrDefault(x => x.NotificationId == item.NotificationId));
-                                    notificationIdsDictionary.Remove(item.NotificationId);
-                                    Core.Instance.NotificationModelDatabase.DeleteAsync(item.NotificationId);
+                                    if (notificationIdsDictionary.ContainsKey(item.NotificationId))
+                                    {
+                                        var entry = notificationIdsDictionary[item.NotificationId];
+                                        notificationsList.Remove(entry);
+                                        notificationIdsDictionary.Remove(item.NotificationId);
+                                        Core.Instance.NotificationModelDatabase.DeleteAsync(item.NotificationId);
+                                    }
                                 }
                             }
+                            if (results.Results.Any(x => !x.Result))
+                            {
+                                MessengerHelper.ShowMessage(Resource.MessageDeleteNotificationsFailed, false);
+                            }
                         }
-                        MessengerHelper.ShowMessage(Resource.MessageDeleteNotificationsFailed, false);
+                        ApplySortingAndFilter();
                     }
+
+                    RefreshCanExecute();
                 }
                 catch (Exception)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using Xamarin.Essentials;
+using Xamarin.Forms;
 
 using Norrozo.Norvevia.Messenger.Common.Command;
 using Norrozo.Norvevia.Messenger.Helper;
@@ -75,9 +76,8 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
 
         private Task SetNewSetupCode()
         {
-            // Only flips visibility; the property setter raises the change notification from the
-            // pool thread, not the UI thread.
-            return Task.Run(() =>
+            // Only flips visibility, on the UI thread, which the bound entry is updated from.
+            return Device.InvokeOnMainThreadAsync(() =>
             {
                 IsSetupCodeVisible = true;
             });
@@ -104,8 +104,8 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
             }
             catch (Exception)
             {
-                // Passes true for showOnlyOnDebug, so ShowMessage returns before any toast is
-                // shown.
+                // Passes true for showOnlyOnDebug, so the toast shows only while the Debug
+                // preference is on.
                 MessengerHelper.ShowMessage("Failed to refresh settings view model after register", true);
             }
         }
