@@ -106,27 +106,32 @@ namespace Norrozo.Norvevia.Messenger.Droid
                                     {
                                         notification = rss["notification"].ToObject<LocalNotificationModel>();
                                     }
-                                    var notificationData = NotificationData.Convert(model);
-
-                                    lock (databaseLock)
+                                    // A message without a "model" part stores nothing and only
+                                    // shows its notification.
+                                    if (model != null)
                                     {
-                                        // A new connection is opened for each message and closed
-                                        // before the lock is released, so none outlives the lock.
-                                        var db = new NotificationDataDatabase(new ClientInfoDroid().Connection);
-                                        // Matching on NotificationId makes a repeated push
-                                        // overwrite the stored row instead of adding a second one.
-                                        // The calls block, since await cannot be used inside a
-                                        // lock.
-                                        var itemL = db.GetAll().Result.FirstOrDefault(x => x.NotificationId == notificationData.NotificationId);
-                                        if (itemL == null)
+                                        var notificationData = NotificationData.Convert(model);
+
+                                        lock (databaseLock)
                                         {
-                                            db.InsertAsync(notificationData).Wait();
+                                            // A new connection is opened for each message and closed
+                                            // before the lock is released, so none outlives the lock.
+                                            var db = new NotificationDataDatabase(new ClientInfoDroid().Connection);
+                                            // Matching on NotificationId makes a repeated push
+                                            // overwrite the stored row instead of adding a second one.
+                                            // The calls block, since await cannot be used inside a
+                                            // lock.
+                                            var itemL = db.GetAll().Result.FirstOrDefault(x => x.NotificationId == notificationData.NotificationId);
+                                            if (itemL == null)
+                                            {
+                                                db.InsertAsync(notificationData).Wait();
+                                            }
+                                            else
+                                            {
+                                                db.UpdateAsync(notificationData).Wait();
+                                            }
+                                            db.CloseAsync().Wait();
                                         }
-                                        else
-                                        {
-                                            db.UpdateAsync(notificationData).Wait();
-                                        }
-                                        db.CloseAsync().Wait();
                                     }
 
                                     // The data is stored even when no "notification" part is
