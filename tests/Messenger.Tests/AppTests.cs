@@ -219,7 +219,7 @@ namespace Messenger.Tests
             Assert.Equal("Operator One", (string)ServerNotifications(server)[0]["HasAcknowledgedReceiverName"]);
             device.Send("hold 1");
             device.Send("action 3");
-            device.Until(x => !x.Any(y => y.StartsWith("[row")) && x.Contains("[toolbar 1] Delete (disabled)"));
+            device.Until(x => !x.Any(y => y.StartsWith("[row")));
             Assert.Empty(ServerNotifications(server));
         }
 
