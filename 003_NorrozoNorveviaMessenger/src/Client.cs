@@ -541,7 +541,7 @@ namespace Norrozo.Norvevia.Messenger
 						var inner = ex.InnerException;
 						while (inner != null)
 						{
-							exceptions.Add(inner as Exception);
+							exceptions.Add(inner);
 							inner = inner.InnerException;
 						}
 

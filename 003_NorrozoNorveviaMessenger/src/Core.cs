@@ -127,7 +127,7 @@ namespace Norrozo.Norvevia.Messenger
         {
             if (ViewModels.ContainsKey(typeof(T)) == false)
             {
-                var instanceOfViewModel = Activator.CreateInstance<T>() as T;
+                var instanceOfViewModel = Activator.CreateInstance<T>();
                 ViewModels.Add(typeof(T), instanceOfViewModel);
             }
             return ViewModels[typeof(T)] as T;

@@ -40,8 +40,6 @@ namespace Norrozo.Norvevia.Messenger.Droid
             Xamarin.Forms.Forms.Init(this, bundle);
             Xamarin.Essentials.Platform.Init(this, bundle);
 
-            PushNotificationType pushNotificationType = new PushNotificationType();
-            pushNotificationType.ToString();
             // Four channels are created, one per notification type. Their ids must match what
             // MainApplication passes as ChannelId.
             NotificationCenter.CreateNotificationChannel(new NotificationChannelRequest

@@ -77,8 +77,6 @@ namespace Norrozo.Norvevia.Messenger.Droid
                         // dictionary.
                         data.Add(param.Key, param.Value.ToString());
                     }
-                    var activity = CrossCurrentActivity.Current.Activity;
-                    var applicationContext = CrossCurrentActivity.Current.AppContext;
                     if (CrossCurrentActivity.Current.Activity != null)
                     {
                         MessagingCenter.Send<object, IDictionary<string, string>>(this, "FirebaseMessageReceived", data);
@@ -96,15 +94,14 @@ namespace Norrozo.Norvevia.Messenger.Droid
                                     // "notification" parts are each optional, and a missing one
                                     // stays null.
                                     var jsonString = CompressionHelper.GZipDecompress(item.Value);
-                                    var obj = JsonConvert.DeserializeObject(jsonString);
-                                    JObject rss = JObject.Parse(jsonString);
-                                    if (rss["model"] != null)
+                                    JObject content = JObject.Parse(jsonString);
+                                    if (content["model"] != null)
                                     {
-                                        model = rss["model"].ToObject<NotificationModel>();
+                                        model = content["model"].ToObject<NotificationModel>();
                                     }
-                                    if (rss["notification"] != null)
+                                    if (content["notification"] != null)
                                     {
-                                        notification = rss["notification"].ToObject<LocalNotificationModel>();
+                                        notification = content["notification"].ToObject<LocalNotificationModel>();
                                     }
                                     // A message without a "model" part stores nothing and only
                                     // shows its notification.
@@ -121,8 +118,8 @@ namespace Norrozo.Norvevia.Messenger.Droid
                                             // overwrite the stored row instead of adding a second one.
                                             // The calls block, since await cannot be used inside a
                                             // lock.
-                                            var itemL = db.GetAll().Result.FirstOrDefault(x => x.NotificationId == notificationData.NotificationId);
-                                            if (itemL == null)
+                                            var storedData = db.GetAll().Result.FirstOrDefault(x => x.NotificationId == notificationData.NotificationId);
+                                            if (storedData == null)
                                             {
                                                 db.InsertAsync(notificationData).Wait();
                                             }
@@ -142,7 +139,7 @@ namespace Norrozo.Norvevia.Messenger.Droid
                                         // ChannelId comes from the same helper as the channel ids
                                         // created in MainActivity. The serialized model is what
                                         // comes back when the notification is tapped.
-                                        var notificationR = new NotificationRequest
+                                        var notificationRequest = new NotificationRequest
                                         {
                                             NotificationId = notificationIdCounter,
                                             Title = notification.Title,
@@ -151,7 +148,7 @@ namespace Norrozo.Norvevia.Messenger.Droid
                                             Android = new AndroidOptions { ChannelId = PushNotificationTypeHelper.ToString(notification.Type) }
                                         };
 
-                                        NotificationCenter.Current.Show(notificationR);
+                                        NotificationCenter.Current.Show(notificationRequest);
                                     }
                                     break;
                                 default:

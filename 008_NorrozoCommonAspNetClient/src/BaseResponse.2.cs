@@ -19,7 +19,7 @@ namespace Norrozo.Common.AspNet.Client
 
         /// <summary>
         /// A null content leaves Result at its default. A value of another type throws, and
-        /// HandleResponse catches that and returns the response empty.
+        /// HandleResponse passes that on to its caller.
         /// </summary>
         public override void LoadObjectResult(object content)
         {

@@ -154,11 +154,8 @@ namespace Plugin.CurrentActivity
         /// <summary>The activity in front, or null while no activity is open.</summary>
         public Activity Activity { get; set; }
 
-        public Context AppContext { get; private set; }
-
         public void Init(Application application)
         {
-            AppContext = application;
             Activity.LifecycleChanged += (activity, alive) =>
             {
                 if (alive)

@@ -29,7 +29,7 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
         {
             // On iOS the stored path gets a "128/" prefix on every read, and other platforms
             // return it unchanged, so callers should set the bare relative path.
-            get => (Device.RuntimePlatform == "iOS" ? "128/" : string.Empty) + imagePath; set => imagePath = value;
+            get => (Device.RuntimePlatform == Device.iOS ? "128/" : string.Empty) + imagePath; set => imagePath = value;
         }
 
         /// <summary>

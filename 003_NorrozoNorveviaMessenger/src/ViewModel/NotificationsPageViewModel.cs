@@ -469,24 +469,20 @@ namespace Norrozo.Norvevia.Messenger.ViewModel
 
             foreach (var message in messageData)
             {
-                var key = message.Key;
-
-                switch (key)
+                switch (message.Key)
                 {
                     // Only the "gzip" key is read. Its value is decompressed JSON that may hold a
                     // "model" to store and a "notification" to show as a local notice.
                     case "gzip":
                         var json = CompressionHelper.GZipDecompress(message.Value);
-                        var stuff = JsonConvert.DeserializeObject(json);
-
-                        var o = Newtonsoft.Json.Linq.JObject.Parse(json);
-                        if (o["model"] != null)
+                        var content = Newtonsoft.Json.Linq.JObject.Parse(json);
+                        if (content["model"] != null)
                         {
-                            notificationModel = o["model"].ToObject<NotificationModel>();
+                            notificationModel = content["model"].ToObject<NotificationModel>();
                         }
-                        if (o["notification"] != null)
+                        if (content["notification"] != null)
                         {
-                            localNotificationModel = o["notification"].ToObject<LocalNotificationModel>();
+                            localNotificationModel = content["notification"].ToObject<LocalNotificationModel>();
                         }
                         break;
                 }
