@@ -95,7 +95,6 @@ namespace Norrozo.Common.Helper {
 
             var propertiesInObject = obj.GetType().GetProperties();
             var fieldsInObject = obj.GetType().GetFields();
-            var obj_type = obj.GetType();
 
             object subObjectInFieldInObject = null;
 
